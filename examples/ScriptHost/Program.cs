@@ -16,6 +16,7 @@ static class Program
         string line, shown = "";
         while ((line = Console.ReadLine()) != null)
         {
+            Console.WriteLine("> " + line);
             string[] w = line.Trim().Split(' ');
             Ped ped = Game.Player.Character;
             switch (w[0].ToLowerInvariant())
