@@ -47,7 +47,7 @@ public class PluginTests : IDisposable
 
     void Load() => Add("BepInEx_Manager").AddComponent<Nuke>();
 
-    // Runs 60 frames a second, the keys down on the first frame; each frame is handed to look.
+    // Runs 60 frames a second, the key down on the first frame; each frame is handed to look.
     void Frames(float seconds, KeyCode key = KeyCode.None, Action look = null)
     {
         for (int i = 0; i < Math.Round(seconds * 60); i++)
@@ -57,7 +57,9 @@ public class PluginTests : IDisposable
         }
     }
 
-    int Count(string text) => output.ToString().Split('\n').Count(l => l.Contains(text));
+    string[] Lines => output.ToString().Split('\n');
+
+    int Count(string text) => Lines.Count(l => l.Contains(text));
 
     [Fact]
     public void AwakeLogsBindsTheDefaultsLoadsTheBundleAndPatchesUpdate()
@@ -111,9 +113,9 @@ public class PluginTests : IDisposable
         Assert.Equal(1.13f, maxRadius, 2);
         Assert.Equal(0f, minAlpha, 3);
         Assert.Equal(999, damage.damageDealt);
-        Assert.Equal(13, output.ToString().Split('\n').Where(l => l.StartsWith("[Audio]") && l.Contains("volume 0.5)")).Select(l => l.Split(' ')[1]).Distinct().Count());
+        Assert.Equal(13, Lines.Where(l => l.StartsWith("[Audio]") && l.Contains("volume 0.5)")).Select(l => l.Split(' ')[1]).Distinct().Count());
         Assert.Equal(3, Count("hollow_knight_rumble_pre_chain_break plays (pitch 0.8"));
-        Assert.Equal(new[] { "UP", "DOWN" }, output.ToString().Split('\n').Where(l => l.StartsWith("[FSM] SD Charge Glow")).Select(l => l.Split(' ').Last().Trim()));
+        Assert.Equal(new[] { "UP", "DOWN" }, Lines.Where(l => l.StartsWith("[FSM] SD Charge Glow")).Select(l => l.Split(' ').Last().Trim()));
         Assert.Equal(0, Count("[DebugMod]"));
 
         Assert.True(Nuke.free);

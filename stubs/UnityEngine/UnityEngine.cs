@@ -96,10 +96,12 @@ namespace UnityEngine
         }
 
         public static T FindFirstObjectByType<T>() where T : Object =>
-            roots.SelectMany(Scene).SelectMany(go => go.components).OfType<T>().FirstOrDefault();
+            roots.SelectMany(go => Scene(go)).SelectMany(go => go.components).OfType<T>().FirstOrDefault();
 
-        internal static IEnumerable<GameObject> Scene(GameObject go) =>
-            new[] { go }.Concat(go.transform.children.SelectMany(t => Scene(t.gameObject)));
+        /// <summary>The object and everything below it; with activeOnly, inactive objects and their children are left out.</summary>
+        internal static IEnumerable<GameObject> Scene(GameObject go, bool activeOnly = false) =>
+            activeOnly && !go.activeSelf ? new GameObject[0]
+                : new[] { go }.Concat(go.transform.children.SelectMany(t => Scene(t.gameObject, activeOnly)));
     }
 
     public class GameObject : Object
@@ -202,15 +204,12 @@ namespace UnityEngine
             // Coroutines started during this frame's Updates wait for the next frame.
             var running = coroutines.ToList();
             // Update is called through reflection, as the engine does, on active objects' enabled behaviours.
-            var active = Object.roots.ToList().SelectMany(ActiveScene).SelectMany(go => go.components).OfType<MonoBehaviour>().Where(b => b.enabled).ToList();
+            var active = Object.roots.ToList().SelectMany(go => Object.Scene(go, true)).SelectMany(go => go.components).OfType<MonoBehaviour>().Where(b => b.enabled).ToList();
             foreach (MonoBehaviour b in active)
                 b.GetType().GetMethod("Update", BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)?.Invoke(b, null);
             foreach (Coroutine co in running)
                 if (!co.Waiting && !co.Step()) coroutines.Remove(co);
         }
-
-        static IEnumerable<GameObject> ActiveScene(GameObject go) =>
-            go.activeSelf ? new[] { go }.Concat(go.transform.children.SelectMany(t => ActiveScene(t.gameObject))) : new GameObject[0];
     }
 
     public class AudioSource : Behaviour
@@ -258,8 +257,9 @@ namespace UnityEngine
             string[] lines = new StreamReader(stream).ReadToEnd().Split(new[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries);
             if (lines.Length < 2 || lines[0] != "placeholder-bundle") return null;
             // As in the engine, a bundle cannot be opened twice before it is unloaded.
-            if (!loaded.Add(lines[1].Trim())) return null;
-            var bundle = new AssetBundle { name = lines[1].Trim() };
+            string root = lines[1].Trim();
+            if (!loaded.Add(root)) return null;
+            var bundle = new AssetBundle { name = root };
             var path = new List<GameObject>();
             foreach (string line in lines.Skip(1))
             {
