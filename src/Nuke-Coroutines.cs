@@ -23,26 +23,27 @@ public partial class Nuke : BaseUnityPlugin
 
         GameObject hero = hc.gameObject;
 
-        GameObject vignetteB = hero.transform.Find("Vignette").gameObject;
+        GameObject heroVignette = hero.transform.Find("Vignette").gameObject;
         // Prior active states are saved so the end restores them as they were, rather than simply
         // switching them on.
-        bool activeB = vignetteB.activeSelf;
-        vignetteB.SetActive(false);
+        bool vignetteWasActive = heroVignette.activeSelf;
+        heroVignette.SetActive(false);
 
-        GameObject lightB = hero.transform.Find("HeroLight").gameObject;
-        bool activeC = lightB.activeSelf;
-        lightB.SetActive(false);
+        GameObject heroLight = hero.transform.Find("HeroLight").gameObject;
+        bool lightWasActive = heroLight.activeSelf;
+        heroLight.SetActive(false);
 
 
         GameObject effects = hero.transform.Find("Effects").gameObject;
-        string nameT = effects.name;
+        string effectsName = effects.name;
 
 
 
 
 
-        // The hero's Effects object keeps this changed name for the whole sequence and gets nameT
-        // back at the end; the effects reference is used directly for the SD Charge Glow lookup.
+        // The hero's Effects object keeps this changed name for the whole sequence and gets
+        // effectsName back at the end; the effects reference is used directly for the SD Charge Glow
+        // lookup.
         effects.name += "(Hornet)";
 
         lightPre = Nuke.nuke.transform.Find("HeroLight").gameObject;
@@ -66,7 +67,7 @@ public partial class Nuke : BaseUnityPlugin
 
         sounds = InstGO(soundsPre);
         // Bundle copy of Effects, held only so it can be destroyed at the end.
-        GameObject effects2 = InstGO(effectsPre);
+        GameObject bundleEffects = InstGO(effectsPre);
         abyssDoorBreak = sounds.transform.Find("abyss_door_break").gameObject;
         bossExplodeClean = sounds.transform.Find("boss_explode_clean").gameObject;
         crystalBreak2 = sounds.transform.Find("crystal_break_2").gameObject;
@@ -100,7 +101,7 @@ public partial class Nuke : BaseUnityPlugin
         hollowKnightRumblePreChainBreak.GetComponent<AudioSource>().pitch *= 0.8f;
 
         // Saved so the player's former damage mode returns after the invulnerable sequence.
-        GlobalEnums.DamageMode e = hc.damageMode;
+        GlobalEnums.DamageMode savedDamageMode = hc.damageMode;
         hc.RelinquishControl();
         hc.damageMode = GlobalEnums.DamageMode.NO_DAMAGE;
 
@@ -213,8 +214,8 @@ public partial class Nuke : BaseUnityPlugin
         vignette = InstGO(vignettePre);
         // Starting scales are read after cloning; the growth loop multiplies these copies and
         // writes them back.
-        Vector3 scale = donut.transform.localScale;
-        Vector3 scale2 = vignette.transform.localScale;
+        Vector3 donutScale = donut.transform.localScale;
+        Vector3 vignetteScale = vignette.transform.localScale;
 
 
         yield return new WaitForSecondsRealtime(0.6f / explosionSpeedConfig.Value);
@@ -228,16 +229,16 @@ public partial class Nuke : BaseUnityPlugin
 
         // Local radius 0.7 centred; because the collider scales with the transform, its world size
         // grows with the donut even while the radius is unchanged.
-        CircleCollider2D col1 = donut.GetComponent<CircleCollider2D>();
-        col1.radius = 0.7f;
-        col1.offset = new Vector2(0f, 0f);
+        CircleCollider2D donutCol = donut.GetComponent<CircleCollider2D>();
+        donutCol.radius = 0.7f;
+        donutCol.offset = new Vector2(0f, 0f);
 
         // 28 steps: donut scale grows ×1.1 per step (1.1^28≈14.4) and vignette ×1.2 (≈165). The
         // radius stays 0.7 until j=20, grows ×1.1 for j=20..24 (≈1.13), then shrinks ×0.91 for
         // j=25..28 (≈0.77). The rumble starts at j=9 and restarts at j=20.
         for (int j = 1; j < 29; j++)
         {
-            scale *= 1.1f;
+            donutScale *= 1.1f;
 
             if (j > 19)
             {
@@ -245,17 +246,17 @@ public partial class Nuke : BaseUnityPlugin
 
                 if (j < 25)
                 {
-                    col1.radius *= 1.1f;
+                    donutCol.radius *= 1.1f;
                 }
                 else
                 {
-                    col1.radius *= 0.91f;
+                    donutCol.radius *= 0.91f;
                 }
             }
 
-            donut.transform.localScale = scale;
-            scale2 *= 1.2f;
-            vignette.transform.localScale = scale2;
+            donut.transform.localScale = donutScale;
+            vignetteScale *= 1.2f;
+            vignette.transform.localScale = vignetteScale;
 
             if (j == 9)
             {
@@ -321,7 +322,7 @@ public partial class Nuke : BaseUnityPlugin
         Time.timeScale = 1f;
 
         hc.RegainControl();
-        hc.damageMode = e;
+        hc.damageMode = savedDamageMode;
 
 
 
@@ -348,12 +349,12 @@ public partial class Nuke : BaseUnityPlugin
         Destroy(sounds);
         sounds = null;
 
-        Destroy(effects2);
+        Destroy(bundleEffects);
 
-        effects.name = nameT;
+        effects.name = effectsName;
 
-        lightB.SetActive(activeC);
-        vignetteB.SetActive(activeB);
+        heroLight.SetActive(lightWasActive);
+        heroVignette.SetActive(vignetteWasActive);
         yield return null;
         // free is set one frame after the hero's objects are restored; the next key press can then
         // start a new run.

@@ -44,10 +44,10 @@ class DangerousClass
     private static void AddToHitbox(GameObject go)
     {
         // Nothing happens when no HitboxRender exists.
-        var hitb = FindFirstObjectByType<HitboxRender>();
-        if (hitb != null)
+        var hitboxRender = FindFirstObjectByType<HitboxRender>();
+        if (hitboxRender != null)
         {
-            hitb.UpdateHitbox(go);
+            hitboxRender.UpdateHitbox(go);
         }
     }
 }
